@@ -159,10 +159,8 @@ namespace App.Controllers
                 vm.category = pms.GetValueOrDefault("category");
                 vm.images = ConvertUrlToStorage(images); ;
                 vm.content = ConvertHtmlToStorage(content); ;
-                // weight and state are read through GetRequestInt using the posted value as the
-                // name, not through the JSON value itself.
-                vm.weight = GetRequestInt(pms.GetValueOrDefault("weight"));
-                vm.state = GetRequestInt(pms.GetValueOrDefault("state"));
+                vm.weight = Wlniao.Convert.ToInt(pms.GetValueOrDefault("weight"));
+                vm.state = Wlniao.Convert.ToInt(pms.GetValueOrDefault("state"));
                 vm.update = Wlniao.DateTools.GetUnix();
                 // The id is assigned only on insert. That is also the signal to choose Add rather
                 // than Update.

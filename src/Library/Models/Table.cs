@@ -8,8 +8,9 @@ using Wlniao;
 using Wlniao.i;
 using Wlniao.Log;
 using Wlniao.Caching;
+using Library;
 
-namespace Library.Models
+namespace Models
 {
     /// <summary>
     /// 账户信息
@@ -149,6 +150,9 @@ namespace Library.Models
         [StringLength(100)]
         public string name { get; set; }
 
+        [StringLength(100)]
+        public string gid { get; set; }
+
         public int sort { get; set; }
     }
 
@@ -184,9 +188,8 @@ namespace Library.Models
                     save = true;
                     db = new MyContext();
                 }
-                // Several rows may share the same pair; only the row LastOrDefault returns is read
-                // or changed.
-                var item = db.Setting.Where(a => a.wkey == wkey && a.key == key).LastOrDefault();
+                // Several rows may share the same pair; only the last one by id is read or changed.
+                var item = db.Setting.Where(a => a.wkey == wkey && a.key == key).OrderBy(a => a.id).LastOrDefault();
                 if (item == null)
                 {
                     item = new Setting
@@ -257,7 +260,7 @@ namespace Library.Models
                 {
                     db = new MyContext();
                 }
-                var item = db.Setting.Where(a => a.wkey == wkey && a.key == key).LastOrDefault();
+                var item = db.Setting.Where(a => a.wkey == wkey && a.key == key).OrderBy(a => a.id).LastOrDefault();
                 if (item != null && !string.IsNullOrEmpty(item.value))
                 {
                     value = item.value;
@@ -412,7 +415,7 @@ namespace Library.Models
             {
                 connstr = DbConnectInfo.WLN_CONNSTR_MYSQL;
             }
-            optionsBuilder.UseMySql(connstr);
+            optionsBuilder.UseMySql(connstr, ServerVersion.AutoDetect(connstr));
         }
         /// <summary>
         /// A GUID string is 36 characters, which fits the 50-character string keys.
