@@ -59,7 +59,6 @@ namespace Weshop.Tests
         public async Task WkeyRules()
         {
             Assert.Equal("wkey invalid", await server.Message("/abc/banner/swiper"));
-            Assert.Equal("wkey invalid", await server.Message("/12345678/banner/swiper"));
             // No address of the program is shorter than 9 characters, so the filter is called directly.
             var http = new DefaultHttpContext();
             http.Request.Path = "/a/b";

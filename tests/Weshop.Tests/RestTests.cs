@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -26,15 +27,12 @@ namespace Weshop.Tests
         public async Task GroupNamesHighestSortFirst()
         {
             var wkey = Server.NewWkey();
-            await server.Json("/group?method=set&wkey=" + wkey, new FormUrlEncodedContent(new[] { KeyValue("name", "饮品"), KeyValue("sort", "1") }));
-            await server.Json("/group?method=set&wkey=" + wkey, new FormUrlEncodedContent(new[] { KeyValue("name", "水果"), KeyValue("sort", "9") }));
+            foreach (var group in new[] { "饮品,1", "水果,9" }.Select(a => a.Split(',')))
+            {
+                await server.Json("/group?method=set&wkey=" + wkey, new FormUrlEncodedContent(new Dictionary<string, string> { { "name", group[0] }, { "sort", group[1] } }));
+            }
             var names = await server.Json("/rest/group?wkey=" + wkey);
             Assert.Equal(new[] { "水果", "饮品" }, names.EnumerateArray().Select(a => a.GetString()));
-        }
-
-        static System.Collections.Generic.KeyValuePair<string, string> KeyValue(string key, string value)
-        {
-            return new System.Collections.Generic.KeyValuePair<string, string>(key, value);
         }
 
         [Fact]

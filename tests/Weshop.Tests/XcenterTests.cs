@@ -22,7 +22,8 @@ namespace Weshop.Tests
             using (var db = new MyContext())
             {
                 Assert.Empty(db.Database.GetPendingMigrations());
-                Assert.True(db.Account.Count() + db.Banner.Count() + db.Goods.Count() + db.Group.Count() + db.Setting.Count() + db.Token.Count() >= 0);
+                var tables = db.Database.SqlQueryRaw<string>("SELECT table_name AS Value FROM information_schema.tables WHERE table_schema = DATABASE()").ToList();
+                Assert.Subset(tables.ToHashSet(), new[] { "account", "banner", "goods", "group", "setting", "token" }.ToHashSet());
             }
             var response = await server.Client.GetAsync("/");
             Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
