@@ -409,13 +409,21 @@ namespace Models
         /// process.
         /// </summary>
         protected static string connstr = null;
+        /// <summary>
+        /// Detected once from the server, so each new context does not open a connection for it.
+        /// </summary>
+        protected static ServerVersion version = null;
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             if (connstr == null)
             {
                 connstr = DbConnectInfo.WLN_CONNSTR_MYSQL;
             }
-            optionsBuilder.UseMySql(connstr, ServerVersion.AutoDetect(connstr));
+            if (version == null)
+            {
+                version = ServerVersion.AutoDetect(connstr);
+            }
+            optionsBuilder.UseMySql(connstr, version);
         }
         /// <summary>
         /// A GUID string is 36 characters, which fits the 50-character string keys.
