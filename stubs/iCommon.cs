@@ -52,7 +52,7 @@ namespace Wlniao.i
             {
                 return null;
             }
-            var icom = objects.GetOrAdd(host, key => new iCommon { Host = key, iRegister = DateTime.MinValue });
+            var icom = objects.GetOrAdd(host, key => new iCommon { Host = key });
             icom.Https = address.StartsWith("https://");
             icom.iToken = token;
             icom.wKey = token == tenant.token ? tenant.wkey : "";

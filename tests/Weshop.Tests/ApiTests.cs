@@ -49,7 +49,7 @@ namespace Weshop.Tests
             Assert.Equal("empty", await server.Message("/" + wkey + "/banner/swiper"));
             foreach (var banner in new[] { "低,0,1,1", "高,1,5,1", "停用,0,9,0", "其他位置,2,9,1" }.Select(a => a.Split(',')))
             {
-                await server.Json("/banner?method=set&wkey=" + wkey, new FormUrlEncodedContent(new Dictionary<string, string> { { "title", banner[0] }, { "images", "a.png" }, { "position", banner[1] }, { "sort", banner[2] }, { "state", banner[3] } }));
+                await server.Json("/banner?method=set&wkey=" + wkey, Server.Form("title", banner[0], "images", "a.png", "position", banner[1], "sort", banner[2], "state", banner[3]));
             }
             var swiper = await server.Json("/" + wkey + "/banner/swiper");
             Assert.Equal(new[] { "高", "低" }, swiper.GetProperty("data").EnumerateArray().Select(a => a.GetProperty("title").GetString()));

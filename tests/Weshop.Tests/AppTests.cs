@@ -26,11 +26,6 @@ namespace Weshop.Tests
             return new { id, name, price, images = "/upload/a.png", content = "<img src=\"/upload/b.png\">", tags, brand = "b", barcode = "1", customno = "c", category = "1", weight = weight.ToString(), state = "1" };
         }
 
-        static FormUrlEncodedContent Form(params string[] pairs)
-        {
-            return new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).ToDictionary(i => pairs[2 * i], i => pairs[2 * i + 1]));
-        }
-
         [Fact]
         public async Task GoodsSetPagerGetDel()
         {
@@ -97,18 +92,18 @@ namespace Weshop.Tests
         {
             var wkey = Server.NewWkey();
             var group = "/group?wkey=" + wkey + "&method=";
-            Assert.Equal("分组名称不能为空，请填写", await server.Message(group + "set", Form("name", "")));
-            Assert.True((await server.Json(group + "set", Form("name", "水果", "sort", "2"))).GetProperty("success").GetBoolean());
-            await server.Json(group + "set", Form("name", "饮品"));
-            Assert.Equal("分组“水果”已存在，请勿重复添加", await server.Message(group + "set", Form("name", "水果")));
+            Assert.Equal("分组名称不能为空，请填写", await server.Message(group + "set", Server.Form("name", "")));
+            Assert.True((await server.Json(group + "set", Server.Form("name", "水果", "sort", "2"))).GetProperty("success").GetBoolean());
+            await server.Json(group + "set", Server.Form("name", "饮品"));
+            Assert.Equal("分组“水果”已存在，请勿重复添加", await server.Message(group + "set", Server.Form("name", "水果")));
             var rows = (await server.Json(group + "pager&orderby=name&ordersort=asc")).GetProperty("rows");
             var id = rows.EnumerateArray().Single(a => a.GetProperty("name").GetString() == "水果").GetProperty("id").GetString();
-            Assert.Equal("分组“饮品”已存在，请勿重复添加", await server.Message(group + "set", Form("name", "饮品", "id", id)));
-            Assert.True((await server.Json(group + "set", Form("name", "鲜果", "id", id, "sort", "4"))).GetProperty("success").GetBoolean());
+            Assert.Equal("分组“饮品”已存在，请勿重复添加", await server.Message(group + "set", Server.Form("name", "饮品", "id", id)));
+            Assert.True((await server.Json(group + "set", Server.Form("name", "鲜果", "id", id, "sort", "4"))).GetProperty("success").GetBoolean());
             var got = await server.Json(group + "get&id=" + id);
             Assert.Equal("鲜果", got.GetProperty("name").GetString());
             Assert.Equal(4, got.GetProperty("sort").GetInt32());
-            Assert.Equal("要编辑的分组无效，请重新选择", await server.Message(group + "set", Form("name", "新的", "id", "nope")));
+            Assert.Equal("要编辑的分组无效，请重新选择", await server.Message(group + "set", Server.Form("name", "新的", "id", "nope")));
             Assert.True((await server.Json(group + "del&id=" + id)).GetProperty("success").GetBoolean());
             Assert.Equal("您选择的分组无效，请重新选择", await server.Message(group + "del&id=" + id));
             Assert.Contains("分组管理", await server.Client.GetStringAsync("/group?wkey=" + wkey));
@@ -119,14 +114,14 @@ namespace Weshop.Tests
         {
             var wkey = Server.NewWkey();
             var banner = "/banner?wkey=" + wkey + "&method=";
-            Assert.Equal("广告标题不能为空，请填写", await server.Message(banner + "set", Form("images", "a.png")));
-            Assert.Equal("广告图片暂未上传，请上传", await server.Message(banner + "set", Form("title", "新品")));
-            Assert.True((await server.Json(banner + "set", Form("title", "新品", "images", "/upload/a.png", "sort", "3", "state", "1"))).GetProperty("success").GetBoolean());
+            Assert.Equal("广告标题不能为空，请填写", await server.Message(banner + "set", Server.Form("images", "a.png")));
+            Assert.Equal("广告图片暂未上传，请上传", await server.Message(banner + "set", Server.Form("title", "新品")));
+            Assert.True((await server.Json(banner + "set", Server.Form("title", "新品", "images", "/upload/a.png", "sort", "3", "state", "1"))).GetProperty("success").GetBoolean());
             var row = (await server.Json(banner + "pager")).GetProperty("rows")[0];
             Assert.Equal("/upload/a.png", row.GetProperty("images").GetString());
             var id = row.GetProperty("id").GetString();
             Assert.Equal("新品", (await server.Json(banner + "get&id=" + id)).GetProperty("title").GetString());
-            Assert.Equal("要编辑的记录无效，请重新选择", await server.Message(banner + "set", Form("title", "新品", "images", "a.png", "id", "nope")));
+            Assert.Equal("要编辑的记录无效，请重新选择", await server.Message(banner + "set", Server.Form("title", "新品", "images", "a.png", "id", "nope")));
             Assert.True((await server.Json(banner + "del&id=" + id)).GetProperty("success").GetBoolean());
             Assert.Equal("数据加载失败", await server.Message(banner + "get&id=" + id));
             Assert.Contains("广告投放", await server.Client.GetStringAsync("/banner?wkey=" + wkey));

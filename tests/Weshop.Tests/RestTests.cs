@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -29,7 +28,7 @@ namespace Weshop.Tests
             var wkey = Server.NewWkey();
             foreach (var group in new[] { "饮品,1", "水果,9" }.Select(a => a.Split(',')))
             {
-                await server.Json("/group?method=set&wkey=" + wkey, new FormUrlEncodedContent(new Dictionary<string, string> { { "name", group[0] }, { "sort", group[1] } }));
+                await server.Json("/group?method=set&wkey=" + wkey, Server.Form("name", group[0], "sort", group[1]));
             }
             var names = await server.Json("/rest/group?wkey=" + wkey);
             Assert.Equal(new[] { "水果", "饮品" }, names.EnumerateArray().Select(a => a.GetString()));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -36,6 +37,12 @@ namespace Weshop.Tests
         public static string NewWkey()
         {
             return Random.Shared.Next(100000000, 999999999).ToString();
+        }
+
+        /// <summary>A form of name, value pairs.</summary>
+        public static FormUrlEncodedContent Form(params string[] pairs)
+        {
+            return new FormUrlEncodedContent(Enumerable.Range(0, pairs.Length / 2).ToDictionary(i => pairs[2 * i], i => pairs[2 * i + 1]));
         }
 
         public async Task<JsonElement> Json(string address, HttpContent content = null)
