@@ -23,16 +23,16 @@ namespace Library
                         // whatever schema exists.
                         db.Database.Migrate();
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        Console.WriteLine("Migrate Faild");
+                        Console.WriteLine("Migrate Faild: " + ex.Message);
                     }
                     Models.Token.Init(db);
                 }
             }
             catch(Exception ex)
             {
-                Console.WriteLine("Init Faild");
+                Console.WriteLine("Init Faild: " + ex.Message);
             }
             var host = new WebHostBuilder()
            .UseKestrel()

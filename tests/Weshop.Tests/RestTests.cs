@@ -52,6 +52,8 @@ namespace Weshop.Tests
             Assert.True(uploaded.GetProperty("success").GetBoolean());
             Assert.Equal(bytes, await server.Client.GetByteArrayAsync(uploaded.GetProperty("url").GetString()));
             Assert.Equal("只能上传.png格式的文件", await server.Message("/rest/upload?wkey=1&filter=.png", File("a.txt", bytes)));
+            Assert.Equal("只能上传.png格式的文件", await server.Message("/rest/upload?wkey=1&filter=.png", File("readme", bytes)));
+            Assert.Equal("只能上传.jpg,.jpeg,.png,.gif,.bmp,.webp格式的文件", await server.Message("/rest/upload?wkey=1", File("a.txt", bytes)));
             Assert.Equal("请先选择要上传的文件", await server.Message("/rest/upload?wkey=1", new MultipartFormDataContent { { new StringContent(".png"), "filter" } }));
             Environment.SetEnvironmentVariable("UploadPath", null);
             try

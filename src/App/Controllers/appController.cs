@@ -23,6 +23,11 @@ namespace App.Controllers
         /// their own local context instead.
         /// </summary>
         protected Models.MyContext db = new Models.MyContext();
+        protected override void Dispose(bool disposing)
+        {
+            db.Dispose();
+            base.Dispose(disposing);
+        }
         /// <summary>
         /// 订单管理
         /// </summary>
@@ -41,7 +46,7 @@ namespace App.Controllers
             // is therefore treated as not found.
             if (method == "pager")
             {
-                var db = new Models.MyContext();
+                using var db = new Models.MyContext();
                 var wpager = new Wlniao.Data.Pager<object>()
                 {
                     page = GetRequestInt("page"),
@@ -246,7 +251,7 @@ namespace App.Controllers
             var id = GetRequest("id", "");
             if (method == "pager")
             {
-                var db = new Models.MyContext();
+                using var db = new Models.MyContext();
                 var wpager = new Wlniao.Data.Pager<object>()
                 {
                     page = GetRequestInt("page"),
@@ -378,7 +383,7 @@ namespace App.Controllers
             var id = GetRequest("id", "");
             if (method == "pager")
             {
-                var db = new Models.MyContext();
+                using var db = new Models.MyContext();
                 var wpager = new Wlniao.Data.Pager<object>()
                 {
                     page = GetRequestInt("page"),

@@ -188,6 +188,7 @@ namespace Models
                     save = true;
                     db = new MyContext();
                 }
+                using var owned = save ? db : null;
                 // Several rows may share the same pair; only the last one by id is read or changed.
                 var item = db.Setting.Where(a => a.wkey == wkey && a.key == key).OrderBy(a => a.id).LastOrDefault();
                 if (item == null)
@@ -335,7 +336,7 @@ namespace Models
             {
                 if (save)
                 {
-                    var db = new Models.MyContext();
+                    using var db = new Models.MyContext();
                     Token item = db.Token.Where(a => a.key == key).FirstOrDefault();
                     if (item == null)
                     {

@@ -61,5 +61,10 @@ namespace WebSite.Controllers
             }
             base.OnActionExecuting(filterContext);
         }
+        protected override void Dispose(bool disposing)
+        {
+            Db.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

@@ -75,7 +75,11 @@ namespace WebSite.Controllers
                                 db.SaveChanges();
                             }
                         }
-                    });
+                    }).ContinueWith(a => db.Dispose());
+                }
+                else
+                {
+                    db.Dispose();
                 }
                 return Json(new { success = true, message = "success", sessionkey = account.sessionkey });
             }

@@ -14,9 +14,13 @@ namespace WebSite.Controllers
 {
     public class restController : iController
     {
+        /// <summary>
+        /// The file types that upload stores; a request's filter can narrow them, not widen them.
+        /// </summary>
+        static readonly string[] types = new string[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" };
         public IActionResult group()
         {
-            var db = new MyContext();
+            using var db = new MyContext();
             var list = db.Group.Where(a => a.wkey == _wkey).OrderByDescending(a => a.sort).Select(a => a.name).ToArray();
             return Json(list);
         }
@@ -39,10 +43,10 @@ namespace WebSite.Controllers
             var ret = new ApiResult<string>();
             if (Request.Form.Files != null && Request.Form.Files.Count > 0)
             {
-                string filter = GetRequestNoSecurity("filter", "");
+                string filter = GetRequestNoSecurity("filter", string.Join(",", types));
                 IFormFile file = Request.Form.Files[0];
-                string ext = file.FileName.Substring(file.FileName.LastIndexOf('.')).ToLower();
-                if (string.IsNullOrEmpty(filter) || filter.Contains(ext))
+                string ext = System.IO.Path.GetExtension(file.FileName).ToLower();
+                if (types.Contains(ext) && filter.Contains(ext))
                 {
                     var savepath = DateTools.GetNow().ToString("yyyyMM") + "/" + DateTools.GetNow().ToString("MMdd") + "/" + Wlniao.Text.StringUtil.CreateRndStrE(8) + ext;
                     if (XStorage.Upload(savepath, file.OpenReadStream()))
@@ -53,7 +57,7 @@ namespace WebSite.Controllers
                             success = true,
                             url = XStorage.ConvertUrlToFullUrl(savepath),
                             path = savepath[0] == '/' ? savepath : "/" + savepath,
-                            name = file.Name,
+                            name = file.FileName,
                             size = file.Length.ToString(),
                             type = ext
                         });
