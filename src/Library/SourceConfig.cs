@@ -13,7 +13,7 @@ namespace Library
         /// <summary>
         /// CDN路径
         /// </summary>
-        internal const string FenrevioPath = "http://cdn.example";
+        internal const string CdnPath = "http://cdn.example";
 
         /// <summary>
         /// 默认的HeadImg

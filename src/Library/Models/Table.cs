@@ -45,7 +45,7 @@ namespace Models
                 }
                 else if (avatar.IndexOf("//") < 0)
                 {
-                    return SourceConfig.FenrevioPath + avatar;
+                    return SourceConfig.CdnPath + avatar;
                 }
                 return avatar;
             }
@@ -61,7 +61,7 @@ namespace Models
                 }
                 else if (avatar.IndexOf("//") < 0)
                 {
-                    return SourceConfig.FenrevioPath + avatar + "!96";
+                    return SourceConfig.CdnPath + avatar + "!96";
                 }
                 return avatar;
             }
