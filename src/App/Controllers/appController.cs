@@ -105,14 +105,14 @@ namespace App.Controllers
             }
             else if (method == "set")
             {
-                var campost = GetPostString();
-                if (string.IsNullOrEmpty(campost))
+                var post = GetPostString();
+                if (string.IsNullOrEmpty(post))
                 {
                     return Json(new MessageResponse<string>("未获取到商品信息，请重新提交"));
                 }
                 // The body is a flat JSON object of strings. Any missing key reads as null through
                 // GetValueOrDefault.
-                var pms = JsonConvert.DeserializeObject<Dictionary<string, string>>(campost);
+                var pms = JsonConvert.DeserializeObject<Dictionary<string, string>>(post);
                 var id = pms.GetValueOrDefault("id");
                 var name = pms.GetValueOrDefault("name");
                 var images = pms.GetValueOrDefault("images");
@@ -160,10 +160,10 @@ namespace App.Controllers
                 vm.tags=pms.GetValueOrDefault("tags");
                 vm.brand=pms.GetValueOrDefault("brand");
                 vm.barcode= pms.GetValueOrDefault("barcode");
-                    vm.customno= pms.GetValueOrDefault("customno");
+                vm.customno= pms.GetValueOrDefault("customno");
                 vm.category = pms.GetValueOrDefault("category");
-                vm.images = ConvertUrlToStorage(images); ;
-                vm.content = ConvertHtmlToStorage(content); ;
+                vm.images = ConvertUrlToStorage(images);
+                vm.content = ConvertHtmlToStorage(content);
                 vm.weight = Wlniao.Convert.ToInt(pms.GetValueOrDefault("weight"));
                 vm.state = Wlniao.Convert.ToInt(pms.GetValueOrDefault("state"));
                 vm.update = Wlniao.DateTools.GetUnix();
