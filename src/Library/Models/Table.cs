@@ -269,17 +269,14 @@ namespace Models
                 else if (item == null)
                 {
                     var save = new MyContext();
-                    if (item == null)
+                    item = new Setting
                     {
-                        item = new Setting
-                        {
-                            wkey = wkey
-                        };
-                        item.key = key;
-                        item.value = value;
-                        item.description = "";
-                        save.Add(item);
-                    }
+                        wkey = wkey
+                    };
+                    item.key = key;
+                    item.value = value;
+                    item.description = "";
+                    save.Add(item);
                     save.SaveChangesAsync();
                 }
             }
