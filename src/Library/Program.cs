@@ -35,7 +35,6 @@ namespace Library
                 Console.WriteLine("Init Faild: " + ex.Message);
             }
             var host = new WebHostBuilder()
-           .UseKestrel()
            .UseContentRoot(Directory.GetCurrentDirectory())
            .UseStartup<Startup>()
            .UseKestrel(o =>
